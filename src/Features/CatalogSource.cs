@@ -65,9 +65,9 @@ namespace RentaVex.Features
                 key: key,
                 name: name,
                 isScrap: item.isScrap,
-                hasSpawnPrefab: hasPrefab,
-                isBody: isBody,
-                isFromMod: !VanillaItems.IsVanilla(item),
+                hasPrefab: hasPrefab,
+                isPlayerBody: isBody,
+                isModded: !VanillaItems.IsVanilla(item),
                 meshVariantCount: item.meshVariants != null ? item.meshVariants.Length : 0,
                 materialVariantCount: item.materialVariants != null ? item.materialVariants.Length : 0
             );

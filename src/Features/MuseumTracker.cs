@@ -191,10 +191,10 @@ namespace RentaVex.Features
                     itemKey: key,
                     meshIndex: mesh,
                     materialIndex: material,
-                    gameObjectActive: obj.gameObject.activeInHierarchy,
-                    isInShipRoom: obj.isInShipRoom,
-                    isHeldByPlayer: obj.isHeld || obj.playerHeldBy != null,
-                    isHeldByEnemy: obj.isHeldByEnemy
+                    active: obj.gameObject.activeInHierarchy,
+                    inShipRoom: obj.isInShipRoom,
+                    heldByPlayer: obj.isHeld || obj.playerHeldBy != null,
+                    heldByEnemy: obj.isHeldByEnemy
                 ));
             }
             // Live is cleared so it holds no object references between refreshes.
