@@ -20,7 +20,7 @@ namespace RentaVex.Tests
     // The plug-in loaded once, as the loader does, with a Portuguese system and an edited config;
     // a HUD and a local player. The first round's items (Bell, Vase, Kettle, ...) are the game's;
     // each test builds its own round.
-    public sealed class PluginWorld
+    public sealed class PluginWorld : IDisposable
     {
         public readonly string Root = Path.Combine(Path.GetTempPath(), "rentavex-tests-" + Guid.NewGuid().ToString("N"));
         public readonly string StartLog;
@@ -77,6 +77,8 @@ namespace RentaVex.Tests
             GameNetworkManager.Instance.localPlayerController = Player;
             Keyboard.current = new Keyboard();
         }
+
+        public void Dispose() => Directory.Delete(Root, true);
 
         public string ConfigPath => Path.Combine(Root, "config", Plugin.PluginGuid + ".cfg");
 
