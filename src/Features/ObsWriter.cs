@@ -18,22 +18,22 @@ namespace RentaVex.Features
 
         // Returns true when every file has landed, so the caller stops retrying until the next
         // change. Every file is written even when another one fails.
-        public static bool Write(MuseumCatalog c, MuseumState s, Language lang)
+        public static bool Write(MuseumCatalog catalog, MuseumState state, Language lang)
         {
-            // path starts empty so the report still has a value if Folder itself throws.
-            string path = "";
+            // folder starts empty so the report still has a value if Folder itself throws.
+            string folder = "";
             try
             {
-                path = Folder;
-                var files = ObsFiles.Build(c, s, lang);
+                folder = Folder;
+                var files = ObsFiles.Build(catalog, state, lang);
                 // The non-short-circuit & makes all three writes run even after one of them fails.
-                return WriteOne(path, "museum-count.txt", files.Count)
-                     & WriteOne(path, "museum-missing.txt", files.Missing)
-                     & WriteOne(path, "museum-all.txt", files.All);
+                return WriteOne(folder, ObsFiles.CountFile, files.Count)
+                     & WriteOne(folder, ObsFiles.MissingFile, files.Missing)
+                     & WriteOne(folder, ObsFiles.AllFile, files.All);
             }
             catch (Exception e)
             {
-                ReportOnce(path, e);
+                ReportOnce(folder, e);
                 return false;
             }
         }
