@@ -42,38 +42,38 @@ public sealed class MuseumCatalog
 
         var entries = new List<MuseumEntry>();
         var itemsOut = new List<MuseumItem>();
-        foreach (var i in candidates)
+        foreach (var item in candidates)
         {
             var indexes = new List<int>();
-            var v = i.MeshVariantCount;
-            var m = i.MaterialVariantCount;
+            var meshCount = item.MeshVariantCount;
+            var materialCount = item.MaterialVariantCount;
             // An item with no mesh and no material variants gets a single entry with both indexes
             // -1.
-            if (!rules.CountVariants || (v <= 0 && m <= 0))
+            if (!rules.CountVariants || (meshCount <= 0 && materialCount <= 0))
             {
                 indexes.Add(entries.Count);
-                entries.Add(new MuseumEntry(i.Key, i.Name, -1, -1, i.Name));
+                entries.Add(new MuseumEntry(item.Key, item.Name, -1, -1, item.Name));
             }
             else
             {
                 // A missing axis is treated as one slot, so 3 meshes and 0 materials give 3
                 // entries, not 0.
-                var meshes = Math.Max(1, v);
-                var mats = Math.Max(1, m);
+                var meshes = Math.Max(1, meshCount);
+                var mats = Math.Max(1, materialCount);
                 for (var mi = 0; mi < meshes; mi++)
                 for (var ma = 0; ma < mats; ma++)
                 {
                     // Both axes give labels like "Name 2-1"; one axis gives "Name 2", numbered
                     // from 1.
-                    string label = v > 0 && m > 0 ? $"{i.Name} {mi + 1}-{ma + 1}" :
-                        $"{i.Name} {(v > 0 ? mi : ma) + 1}";
+                    string label = meshCount > 0 && materialCount > 0 ? $"{item.Name} {mi + 1}-{ma + 1}" :
+                        $"{item.Name} {(meshCount > 0 ? mi : ma) + 1}";
                     indexes.Add(entries.Count);
-                    entries.Add(new MuseumEntry(i.Key, i.Name, v > 0 ? mi : -1, m > 0 ? ma : -1, label));
+                    entries.Add(new MuseumEntry(item.Key, item.Name, meshCount > 0 ? mi : -1, materialCount > 0 ? ma : -1, label));
                 }
             }
             // EntryIndexes always holds at least one index, which FindEntry relies on when reading
             // element 0.
-            itemsOut.Add(new MuseumItem(i.Key, i.Name, indexes));
+            itemsOut.Add(new MuseumItem(item.Key, item.Name, indexes));
         }
 
         return new MuseumCatalog(entries, itemsOut, rules.CountVariants);
