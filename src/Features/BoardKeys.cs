@@ -19,8 +19,8 @@ namespace RentaVex.Features
                 // Key.None is 0 and the keyboard's key list starts at the next value, so key value
                 // minus one is the list index. With 3 keys on the list, values 1 to 3 pass and 4
                 // is rejected.
-                int n = (int)key - 1;
-                if (n < 0 || n >= keyboard.allKeys.Count) return false; // not a key this keyboard has
+                int index = (int)key - 1;
+                if (index < 0 || index >= keyboard.allKeys.Count) return false; // not a key this keyboard has
                 var control = keyboard[key];
                 return control != null && control.wasPressedThisFrame;
             }

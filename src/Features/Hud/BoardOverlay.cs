@@ -178,8 +178,8 @@ namespace RentaVex.Features.Hud
             // Logs the parent and font once per creation, for layout diagnostics.
             if (board.rectTransform.parent is RectTransform parent)
             {
-                Vector2 c = parent.rect.size;
-                Plugin.Log.LogInfo($"Quadro do museu no HUD: dentro de {parent.name} ({c.x:0}x{c.y:0}), "
+                Vector2 size = parent.rect.size;
+                Plugin.Log.LogInfo($"Quadro do museu no HUD: dentro de {parent.name} ({size.x:0}x{size.y:0}), "
                     + $"fonte {(board.font != null ? board.font.name : "nenhuma")}");
             }
             return board;
