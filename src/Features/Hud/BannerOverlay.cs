@@ -39,7 +39,7 @@ namespace RentaVex.Features.Hud
         // A inscrição no evento de museu completo é feita no primeiro Update do HUD.
         private static bool _subscribed;
 
-        // Rolo visto por último; quando muda, os erros já logados são esquecidos.
+        // Partida vista por último; quando muda, os erros já logados são esquecidos.
         private static StartOfRound _seenRound;
 
         /// <summary>
@@ -113,7 +113,7 @@ namespace RentaVex.Features.Hud
                 LoggedErrors.Clear();
             }
 
-            // Fora de um rolo, num rolo diferente do aviso ou depois do tempo, o
+            // Fora de uma partida, numa partida diferente da do aviso ou depois do tempo, o
             // aviso é descartado.
             if (_message != null
                 && (round == null || !ReferenceEquals(round, _bannerRound) || Time.unscaledTime >= _hideAt))

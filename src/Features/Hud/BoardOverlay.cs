@@ -35,7 +35,7 @@ namespace RentaVex.Features.Hud
         private const string HeaderColor = "#FFD24A";
         private const string HintColor = "#5CFF5C";
 
-        // Rolo atual; um rolo novo volta visibilidade e página ao padrão.
+        // Partida atual; uma partida nova volta visibilidade e página ao padrão.
         private static StartOfRound _round;
 
         private static TextMeshProUGUI _board;
@@ -57,7 +57,7 @@ namespace RentaVex.Features.Hud
         private static readonly Dictionary<string, (Material Template, Material Own)> OwnMaterials
             = new Dictionary<string, (Material, Material)>(StringComparer.Ordinal);
 
-        // Erros já logados neste rolo, para não repetir o mesmo a cada frame.
+        // Erros já logados nesta partida, para não repetir o mesmo a cada frame.
         private static readonly HashSet<string> LoggedErrors = new HashSet<string>(StringComparer.Ordinal);
 
         private static readonly StringBuilder Builder = new StringBuilder();
@@ -84,7 +84,7 @@ namespace RentaVex.Features.Hud
         private static void Tick(HUDManager hud)
         {
             var round = StartOfRound.Instance;
-            if (round == null) // lobby/menus: sem rolo não tem museu
+            if (round == null) // lobby/menus: sem partida não tem museu
             {
                 Hide();
                 return;
@@ -137,7 +137,7 @@ namespace RentaVex.Features.Hud
             _round = round;
             LoggedErrors.Clear();
 
-            // Cada rolo novo começa com a visibilidade do config e na primeira página.
+            // Cada partida nova começa com a visibilidade do config e na primeira página.
             _visible = Plugin.Cfg.ShowBoard.Value;
             _page = 0;
             // Forces a rebuild, because the page was reset.
